@@ -92,7 +92,7 @@ namespace SharepointConnecter
         {
             shConn = new TSharepoinConnection();
             string workpath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            string path = workpath + "\\SharepointAccess.ini";
+            string path = Path.Combine(workpath, "SharepointAccess.ini");
             object result = IniFileHelper.ReadValue("Connection", "SPO_URL", path, "");
             string url=result.ToString();
 
@@ -113,6 +113,7 @@ namespace SharepointConnecter
             shConn.Upload_File_Full_Name = IniFileHelper.ReadValue("Input", "FILE_UpLOAD_URL", path, "");
             shConn.Upload_File_ShornName = IniFileHelper.ReadValue("Input", "FILE_UpLOAD_ShortName", path, "");
             shConn.Upload_File_FolderName = IniFileHelper.ReadValue("Input", "FILE_UpLOAD_FolderName", path, "");
+            shConn.ProgPath = workpath;
 
             
         }
@@ -275,15 +276,15 @@ namespace SharepointConnecter
 
               
 
-                using (FileStream file = System.IO.File.Create(shConn.ProgPath + "\\" + fname_t, (int)data.Length))
+                using (FileStream file = System.IO.File.Create(Path.Combine(shConn.ProgPath, fname_t), (int)data.Length))
                 {
                     byte[] bytes = new byte[data.Length];
                     data.Read(bytes, 0, (int)data.Length);
                     file.Write(bytes, 0, bytes.Length);
                     ShowMsgText("file downloaded successfully at" + System.Environment.NewLine + shConn.ProgPath);
-                    IniFileHelper.WriteValue("outPut", "filename", shConn.ProgPath, fname_t);
+                    IniFileHelper.WriteValue("outPut", "filename", Path.Combine(shConn.ProgPath, "SharepointAccess.ini"), fname_t);
                     data.Dispose();
-                    fname = shConn.ProgPath + "\\" + fname_t;
+                    fname = Path.Combine(shConn.ProgPath, fname_t);
                 }
                 return true;
             }
@@ -357,6 +358,39 @@ namespace SharepointConnecter
                 return false;
             }
          }
+
+        [System.Runtime.InteropServices.ComVisibleAttribute(true)]
+        public bool getallUsersandGroup()
+        {
+            try
+            {
+                using (SP.ClientContext ctx = GetContextObject())
+                {
+                    SP.GroupCollection groups = ctx.Web.SiteGroups;
+                    ctx.Load(groups);
+                    ctx.ExecuteQuery();
+
+                    foreach (SP.Group group in groups)
+                    {
+                        ShowMsgLogText(string.Format("Group: {0}  ID: {1}", group.Title, group.Id));
+                        ctx.Load(group.Users);
+                        ctx.ExecuteQuery();
+
+                        foreach (SP.User user in group.Users)
+                        {
+                            ShowMsgLogText(string.Format("User: {0}  ID: {1} Email: {2} Login Name: {3}",
+                                user.Title, user.Id, user.Email, user.LoginName));
+                        }
+                    }
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                ShowMsgText("Error Occured" + e.Message);
+                return false;
+            }
+        }
          
         [System.Runtime.InteropServices.ComVisibleAttribute(true)]
         public bool AddUSer()
@@ -553,6 +587,23 @@ namespace SharepointConnecter
         }
 
         [System.Runtime.InteropServices.ComVisibleAttribute(true)]
+        public bool CreateFolder_ClientOM(string listName, string folderName)
+        {
+            try
+            {
+                using (ClientContext ctx = GetContextObject())
+                {
+                    return CreateFolder(listName, folderName, ctx);
+                }
+            }
+            catch (Exception e)
+            {
+                ShowMsgText("Error Occured" + e.Message);
+                return false;
+            }
+        }
+
+        [System.Runtime.InteropServices.ComVisibleAttribute(true)]
         public Folder GetListItemFolder(ListItem listItem)
         {
             string folderUrl = (string)listItem["FileDirRef"];
@@ -604,7 +655,7 @@ namespace SharepointConnecter
                         }
                         else
                         {
-                            string folderLocalPath = '/' + string.Join("/", folders, 0, z + 1);
+                            string folderLocalPath = '/' + rootFolder + '/' + string.Join("/", folders, 0, z + 1);
                             Folder f = web.GetFolderByServerRelativeUrl(folderLocalPath);
                             clientContext.Load(f);
 
@@ -659,10 +710,78 @@ namespace SharepointConnecter
         [System.Runtime.InteropServices.ComVisibleAttribute(true)]
         public string GetFullPath(string listName, string relativePath, string folderName)
         {
-            
-            return "";
+            string fullPath = "/" + "lists" + "/" + listName;
+            if (!relativePath.Equals(string.Empty))
+            {
+                fullPath = fullPath + "/" + relativePath;
+            }
+            return fullPath + "/" + folderName;
 
 
+        }
+
+        [System.Runtime.InteropServices.ComVisibleAttribute(true)]
+        public bool SearchFolder(string siteUrl, string listName, string relativePath)
+        {
+            try
+            {
+                using (ClientContext ctx = new ClientContext(siteUrl))
+                {
+                    string folderUrl = "/" + "lists" + "/" + listName;
+                    if (!relativePath.Equals(string.Empty))
+                    {
+                        folderUrl = folderUrl + "/" + relativePath;
+                    }
+                    Folder folder = ctx.Web.GetFolderByServerRelativeUrl(folderUrl);
+                    ctx.Load(folder);
+                    ctx.ExecuteQuery();
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                ShowMsgText("Error Occured" + e.Message);
+                return false;
+            }
+        }
+
+        [System.Runtime.InteropServices.ComVisibleAttribute(true)]
+        public bool RenameFolder(string siteUrl, string listName, string relativePath, string folderName, string folderNewName)
+        {
+            try
+            {
+                using (ClientContext ctx = new ClientContext(siteUrl))
+                {
+                    List documentsList = ctx.Web.Lists.GetByTitle(listName);
+
+                    CamlQuery query = new CamlQuery();
+                    query.ViewXml = "<View Scope=\"RecursiveAll\"> <Query><Where><And><Eq><FieldRef Name=\"FSObjType\" /><Value Type=\"Integer\">1</Value></Eq><Eq><FieldRef Name=\"Title\"/><Value Type=\"Text\">"
+                        + System.Security.SecurityElement.Escape(folderName) + "</Value></Eq></And></Where></Query></View>";
+                    query.FolderServerRelativeUrl = "/" + "lists" + "/" + listName;
+                    if (!relativePath.Equals(string.Empty))
+                    {
+                        query.FolderServerRelativeUrl = query.FolderServerRelativeUrl + "/" + relativePath;
+                    }
+
+                    ListItemCollection items = documentsList.GetItems(query);
+                    ctx.Load(items);
+                    ctx.ExecuteQuery();
+
+                    if (items.Count == 1)
+                    {
+                        items[0]["FileLeafRef"] = folderNewName;
+                        items[0]["Title"] = folderNewName;
+                        items[0].Update();
+                        ctx.ExecuteQuery();
+                    }
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                ShowMsgText("Error Occured" + e.Message);
+                return false;
+            }
         }
 
         [System.Runtime.InteropServices.ComVisibleAttribute(true)]
