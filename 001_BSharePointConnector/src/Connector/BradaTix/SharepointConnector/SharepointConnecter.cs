@@ -710,14 +710,17 @@ namespace SharepointConnecter
         [System.Runtime.InteropServices.ComVisibleAttribute(true)]
         public string GetFullPath(string listName, string relativePath, string folderName)
         {
-            string fullPath = "/" + "lists" + "/" + listName;
+            return GetListFolderPath(listName, relativePath) + "/" + folderName;
+        }
+
+        private string GetListFolderPath(string listName, string relativePath)
+        {
+            string folderPath = "/" + "lists" + "/" + listName;
             if (!relativePath.Equals(string.Empty))
             {
-                fullPath = fullPath + "/" + relativePath;
+                folderPath = folderPath + "/" + relativePath;
             }
-            return fullPath + "/" + folderName;
-
-
+            return folderPath;
         }
 
         [System.Runtime.InteropServices.ComVisibleAttribute(true)]
@@ -727,12 +730,7 @@ namespace SharepointConnecter
             {
                 using (ClientContext ctx = new ClientContext(siteUrl))
                 {
-                    string folderUrl = "/" + "lists" + "/" + listName;
-                    if (!relativePath.Equals(string.Empty))
-                    {
-                        folderUrl = folderUrl + "/" + relativePath;
-                    }
-                    Folder folder = ctx.Web.GetFolderByServerRelativeUrl(folderUrl);
+                    Folder folder = ctx.Web.GetFolderByServerRelativeUrl(GetListFolderPath(listName, relativePath));
                     ctx.Load(folder);
                     ctx.ExecuteQuery();
                 }
@@ -757,11 +755,7 @@ namespace SharepointConnecter
                     CamlQuery query = new CamlQuery();
                     query.ViewXml = "<View Scope=\"RecursiveAll\"> <Query><Where><And><Eq><FieldRef Name=\"FSObjType\" /><Value Type=\"Integer\">1</Value></Eq><Eq><FieldRef Name=\"Title\"/><Value Type=\"Text\">"
                         + System.Security.SecurityElement.Escape(folderName) + "</Value></Eq></And></Where></Query></View>";
-                    query.FolderServerRelativeUrl = "/" + "lists" + "/" + listName;
-                    if (!relativePath.Equals(string.Empty))
-                    {
-                        query.FolderServerRelativeUrl = query.FolderServerRelativeUrl + "/" + relativePath;
-                    }
+                    query.FolderServerRelativeUrl = GetListFolderPath(listName, relativePath);
 
                     ListItemCollection items = documentsList.GetItems(query);
                     ctx.Load(items);
