@@ -41,12 +41,16 @@ public class MailSenderTests : IDisposable
         Assert.Contains("\r\nSubject: Minutes\r\n", mail);
         Assert.Contains("name=minutes.txt", mail);
         Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(attachment)), mail);
+        using (new FileStream(attachment, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
     }
 
     [Fact]
-    public void SendEmailWithAWrongPasswordReportsASendError()
+    public void SendEmailReportsAnAttachmentOrSendErrorAndSendsNothing()
     {
-        new MailSender().SendEmail("localhost", port, "sender@localhost", "wrong", "to@localhost", "", "", "Minutes", "Body", "", out string errmessage);
+        new MailSender().SendEmail("localhost", port, "sender@localhost", "secret", "to@localhost", "", "", "Minutes", "Body",
+            Path.Combine(folder, "missing.txt"), out string errmessage);
+        Assert.StartsWith("Attachement Error:", errmessage);
+        new MailSender().SendEmail("localhost", port, "sender@localhost", "wrong", "to@localhost", "", "", "Minutes", "Body", "", out errmessage);
         Assert.StartsWith("Send Error:", errmessage);
         Assert.Empty(Directory.GetFiles(folder, "*.eml"));
     }

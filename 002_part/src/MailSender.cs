@@ -13,6 +13,7 @@ namespace Mail_Sender
                                   string ReceiversAddress, string cc, string bcc, string subject, string body,
                                   string attachmentfile, out string Errmessage)
         {
+            Errmessage = "";
             SmtpClient client = new SmtpClient();
             try
             {
@@ -28,7 +29,7 @@ namespace Mail_Sender
                 Errmessage = "SmtpClient Error:" + ex.Message;
             }
 
-            MailMessage mailMessage = new MailMessage(SendersAddress, ReceiversAddress, subject, body);
+            using MailMessage mailMessage = new MailMessage(SendersAddress, ReceiversAddress, subject, body);
 
             try
             {
@@ -65,8 +66,11 @@ namespace Mail_Sender
 
             try
             {
-                client.Send(mailMessage);
-                Errmessage = "OK";
+                if (Errmessage == "")
+                {
+                    client.Send(mailMessage);
+                    Errmessage = "OK";
+                }
             }
             catch (Exception ex)
             {
