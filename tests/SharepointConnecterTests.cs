@@ -39,11 +39,15 @@ public class SharepointConnecterTests
     [Fact]
     public void InitConnDataReadsTheIniBesideTheProgramAndConnects()
     {
-        connector.InitConnData();
+        // A host that is not managed code, as a COM client, has no entry assembly.
+        Assembly entry = Assembly.GetEntryAssembly();
+        Assembly.SetEntryAssembly(null);
+        try { connector.InitConnData(); }
+        finally { Assembly.SetEntryAssembly(entry); }
         Assert.Equal(SiteUrl, connector.shConn.SPO_URL);
         Assert.True(connector.shConn.ISOverShar2010);
         Assert.Equal("/Lists/Tasks/Archive", connector.shConn.Upload_File_FolderName);
-        Assert.Equal(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), connector.shConn.ProgPath);
+        Assert.Equal(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar), connector.shConn.ProgPath);
         Assert.True(connector.TestConnection());
     }
 
@@ -147,6 +151,7 @@ public class SharepointConnecterTests
         Assert.True(connector.CreateFolder_5(SiteUrl, "Tasks", "Archive", "Three"));
         Folder ab = connector.CreateFolder_4(ctx, "Shared Documents", "Shared Documents", "A/B");
         Assert.Equal("/Shared Documents/A/B", ab.ServerRelativeUrl);
+        Assert.Equal(ab.ServerRelativeUrl, connector.CreateFolder_4(connector.GetContextObject(), "Shared Documents", "Shared Documents", "A/B").ServerRelativeUrl);
         Assert.True(connector.CreateFolderInternal(ctx.Web, ab, "C"));
         List tasks = ctx.Web.Lists.GetByTitle("Tasks");
         Folder four = connector.EnsureAndGetTargetFolder(ctx, tasks, new List<string> { "archive", "Four" });
@@ -156,6 +161,17 @@ public class SharepointConnecterTests
         Assert.Equal("Four", connector.GetListItemFolder(five).Name);
         foreach (string folder in new[] { "Shared Documents/One", "Lists/Tasks/Two", "Lists/Tasks/Archive/Three", "Shared Documents/A/B/C", "Lists/Tasks/Archive/Four/Five" })
             Assert.True(Directory.Exists(Path.Combine(site, folder)), folder);
+    }
+
+    [Fact]
+    public void CreateFolder_4MakesNestedFoldersOnASubsite()
+    {
+        string json = Path.Combine(site, "site.json");
+        System.IO.File.WriteAllText(json, System.IO.File.ReadAllText(json).Replace(SiteUrl, SiteUrl + "sites/team/"));
+        Connect(true, SiteUrl + "sites/team/");
+        Folder ab = connector.CreateFolder_4(connector.GetContextObject(), "Shared Documents", "Shared Documents", "A/B");
+        Assert.Equal("/sites/team/Shared Documents/A/B", ab.ServerRelativeUrl);
+        Assert.True(Directory.Exists(Path.Combine(site, "Shared Documents", "A", "B")));
     }
 
     [Fact]

@@ -143,9 +143,11 @@ namespace Microsoft.SharePoint.Client
     }
 
     // The site: its folder, its site.json, and the mapping of server-relative URLs to paths there.
+    // A site whose Url has a path (a subsite) has its server-relative URLs under that path.
     internal static class Site
     {
         static string Dir => Environment.GetEnvironmentVariable("SHAREPOINT_SITE_DIR") ?? "";
+        static string WebPath => new Uri(Read().Url).AbsolutePath.TrimEnd('/');
         static string DataPath => Path.Combine(Dir, "site.json");
 
         internal static SiteData Read() => JsonSerializer.Deserialize<SiteData>(System.IO.File.ReadAllText(DataPath));
@@ -172,6 +174,10 @@ namespace Microsoft.SharePoint.Client
             string siteUrl = Read().Url.TrimEnd('/');
             if (url.StartsWith(siteUrl, StringComparison.OrdinalIgnoreCase))
                 url = url.Substring(siteUrl.Length);
+            else if (url.StartsWith(WebPath + "/", StringComparison.OrdinalIgnoreCase))
+                url = url.Substring(WebPath.Length);
+            else if (url.StartsWith("/"))
+                throw new ServerException("File Not Found.");
             string path = Dir;
             foreach (string part in Regex.Split(url, "/+").Where(p => p != ""))
                 path = (Directory.Exists(path) ? Directory.EnumerateFileSystemEntries(path) : Enumerable.Empty<string>())
@@ -179,16 +185,16 @@ namespace Microsoft.SharePoint.Client
             return path;
         }
 
-        internal static string UrlOf(string path) => "/" + Path.GetRelativePath(Dir, path).Replace('\\', '/');
+        internal static string UrlOf(string path) => WebPath + "/" + Path.GetRelativePath(Dir, path).Replace('\\', '/');
 
         // Each folder at the site's root is a document library, each folder under Lists/ a list.
         internal static IEnumerable<string> Lists()
         {
-            string lists = PathOf("/Lists");
+            string lists = PathOf(WebPath + "/Lists");
             return Directory.GetDirectories(Dir).Where(d => d != lists)
                 .Concat(Directory.Exists(lists) ? Directory.GetDirectories(lists) : new string[0]);
         }
 
-        internal static bool IsLibrary(string path) => !UrlOf(path).StartsWith("/Lists/", StringComparison.OrdinalIgnoreCase);
+        internal static bool IsLibrary(string path) => !UrlOf(path).StartsWith(WebPath + "/Lists/", StringComparison.OrdinalIgnoreCase);
     }
 }

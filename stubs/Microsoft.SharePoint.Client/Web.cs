@@ -16,12 +16,16 @@ namespace Microsoft.SharePoint.Client
             SiteGroups = new GroupCollection(context);
         }
 
-        public string ServerRelativeUrl => new Uri(Context.Url).AbsolutePath;
+        bool loaded;
+
+        // Read only once loaded, as with the real client.
+        public string ServerRelativeUrl => loaded ? "/" + new Uri(Context.Url).AbsolutePath.Trim('/')
+            : throw new InvalidOperationException("The property or field 'ServerRelativeUrl' has not been initialized.");
         public string Url => Context.Url.TrimEnd('/');
         public ListCollection Lists { get; }
         public GroupCollection SiteGroups { get; }
 
-        internal override void Fetch() { }
+        internal override void Fetch() => loaded = true;
 
         public File GetFileByServerRelativeUrl(string serverRelativeUrl) => new File(Context, () => serverRelativeUrl);
 

@@ -91,7 +91,7 @@ namespace SharepointConnecter
         public void InitConnData()
         {
             shConn = new TSharepoinConnection();
-            string workpath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            string workpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string path = Path.Combine(workpath, "SharepointAccess.ini");
             object result = IniFileHelper.ReadValue("Connection", "SPO_URL", path, "");
             string url=result.ToString();
@@ -639,6 +639,7 @@ namespace SharepointConnecter
                     string[] folders = fullFolderPath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                     SP.List documents = web.Lists.GetByTitle(rootfolder);
                     clientContext.Load(documents.RootFolder);
+                    clientContext.Load(web, w => w.ServerRelativeUrl);
                     clientContext.ExecuteQuery();
                     string rootFolder =  documents.RootFolder.Name.ToString();
 
@@ -655,7 +656,7 @@ namespace SharepointConnecter
                         }
                         else
                         {
-                            string folderLocalPath = '/' + rootFolder + '/' + string.Join("/", folders, 0, z + 1);
+                            string folderLocalPath = CombineUrl(web.ServerRelativeUrl, rootFolder + '/' + string.Join("/", folders, 0, z + 1));
                             Folder f = web.GetFolderByServerRelativeUrl(folderLocalPath);
                             clientContext.Load(f);
 
@@ -684,7 +685,7 @@ namespace SharepointConnecter
 
                                     string[] localpath = folderLocalPath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                                     string localParentFolderPath = string.Join("/", localpath, 0, localpath.Length - 1);
-                                    Folder _folderParent = web.GetFolderByServerRelativeUrl(web.ServerRelativeUrl + localParentFolderPath);
+                                    Folder _folderParent = web.GetFolderByServerRelativeUrl('/' + localParentFolderPath);
 
                                     clientContext.Load(_folderParent);
                                     clientContext.ExecuteQuery();
@@ -698,7 +699,7 @@ namespace SharepointConnecter
                             
                         }
                     }
-                    Folder currentFolder = web.GetFolderByServerRelativeUrl(web.ServerRelativeUrl + rootFolder + '/' + fullFolderPath);
+                    Folder currentFolder = web.GetFolderByServerRelativeUrl(CombineUrl(web.ServerRelativeUrl, rootFolder + '/' + fullFolderPath));
                     clientContext.Load(currentFolder);
                     clientContext.ExecuteQuery();
                     Folder returnFolder = currentFolder;
@@ -730,6 +731,7 @@ namespace SharepointConnecter
             {
                 using (ClientContext ctx = new ClientContext(siteUrl))
                 {
+                    ctx.Credentials = GetContextObject().Credentials;
                     Folder folder = ctx.Web.GetFolderByServerRelativeUrl(GetListFolderPath(listName, relativePath));
                     ctx.Load(folder);
                     ctx.ExecuteQuery();
@@ -750,6 +752,7 @@ namespace SharepointConnecter
             {
                 using (ClientContext ctx = new ClientContext(siteUrl))
                 {
+                    ctx.Credentials = GetContextObject().Credentials;
                     List documentsList = ctx.Web.Lists.GetByTitle(listName);
 
                     CamlQuery query = new CamlQuery();
@@ -788,6 +791,7 @@ namespace SharepointConnecter
                 
                 using (ClientContext ctx2 = new ClientContext(siteUrl))
                 {
+                    ctx2.Credentials = GetContextObject().Credentials;
                     SP.Web web = ctx2.Web;
 
                     List documentsList = web.Lists.GetByTitle(listName);
