@@ -171,11 +171,11 @@ namespace Microsoft.SharePoint.Client
 
         internal static string PathOf(string url)
         {
-            string siteUrl = Read().Url.TrimEnd('/');
+            string siteUrl = Read().Url.TrimEnd('/'), webPath = WebPath;
             if (url.StartsWith(siteUrl, StringComparison.OrdinalIgnoreCase))
                 url = url.Substring(siteUrl.Length);
-            else if (url.StartsWith(WebPath + "/", StringComparison.OrdinalIgnoreCase))
-                url = url.Substring(WebPath.Length);
+            else if (url.StartsWith(webPath + "/", StringComparison.OrdinalIgnoreCase))
+                url = url.Substring(webPath.Length);
             else if (url.StartsWith("/"))
                 throw new ServerException("File Not Found.");
             string path = Dir;
