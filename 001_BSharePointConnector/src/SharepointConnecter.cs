@@ -93,10 +93,7 @@ namespace SharepointConnecter
             shConn = new TSharepoinConnection();
             string workpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string path = Path.Combine(workpath, "SharepointAccess.ini");
-            object result = IniFileHelper.ReadValue("Connection", "SPO_URL", path, "");
-            string url=result.ToString();
-
-            shConn.SPO_URL = url;
+            shConn.SPO_URL = IniFileHelper.ReadValue("Connection", "SPO_URL", path, "");
             shConn.SPO_USERNAME = IniFileHelper.ReadValue("Connection", "SPO_USERNAME", path, "");
             shConn.SPO_PASSWORD = IniFileHelper.ReadValue("Connection", "SPO_PASSWORD", path, "");
             shConn.Spo_DOMAIN = IniFileHelper.ReadValue("Connection", "MY_DOMAIN", path, "");
@@ -171,7 +168,7 @@ namespace SharepointConnecter
             SP.ClientContext ctx = new SP.ClientContext(shConn.SPO_URL);
             NetworkCredential cred = new NetworkCredential();
 
-            if (shConn.Spo_DOMAIN.Trim() != string.Empty.ToString())
+            if (shConn.Spo_DOMAIN.Trim() != string.Empty)
                 cred.Domain = shConn.Spo_DOMAIN;
           
                 cred.UserName = shConn.SPO_USERNAME;
@@ -195,8 +192,8 @@ namespace SharepointConnecter
                 SP.Web web = ctx.Web;
                 ctx.Load(web, website => website.ServerRelativeUrl);
                 ctx.ExecuteQuery();
-                Regex regex = new Regex(shConn.SPO_URL.ToString(), RegexOptions.IgnoreCase);
-                string relativeFileUrl = regex.Replace(shConn.Download_File_URL.ToString(), string.Empty);
+                Regex regex = new Regex(shConn.SPO_URL, RegexOptions.IgnoreCase);
+                string relativeFileUrl = regex.Replace(shConn.Download_File_URL, string.Empty);
                 //Get-File using file handle
                 string fileServerRelativeUrl = CombineUrl(web.ServerRelativeUrl, relativeFileUrl);
                 SP.File file = web.GetFileByServerRelativeUrl(fileServerRelativeUrl);
@@ -223,8 +220,8 @@ namespace SharepointConnecter
                 SP.Web web = ctx.Web;
                 ctx.Load(web, website => website.ServerRelativeUrl);
                 ctx.ExecuteQuery();
-                Regex regex = new Regex(shConn.SPO_URL.ToString(), RegexOptions.IgnoreCase);
-                string relativeFileUrl = regex.Replace(shConn.Download_File_URL.ToString(), string.Empty);
+                Regex regex = new Regex(shConn.SPO_URL, RegexOptions.IgnoreCase);
+                string relativeFileUrl = regex.Replace(shConn.Download_File_URL, string.Empty);
                 //Get-File using file handle
                 string fileServerRelativeUrl = CombineUrl(web.ServerRelativeUrl, relativeFileUrl);
                 SP.FileInformation data = SP.File.OpenBinaryDirect(ctx, fileServerRelativeUrl);
@@ -400,14 +397,13 @@ namespace SharepointConnecter
                 using (SP.ClientContext ctx = GetContextObject())
                 {
 
-                    SP.Web myWeb = ctx.Web;
                     SP.GroupCollection groups = ctx.Web.SiteGroups;
                     SP.Group group1 = groups.GetById(shUser.U_Group_ID);
                     SP.UserCreationInformation newUser = new SP.UserCreationInformation();
                      newUser.Email = shUser.U_Email;
                     newUser.LoginName = shUser.Log_Name;
                     newUser.Title = shUser.Title_Name;
-                    SP.User byUserCode = group1.Users.Add(newUser);
+                    group1.Users.Add(newUser);
 
                     ctx.ExecuteQuery();
                     return true;
@@ -427,8 +423,6 @@ namespace SharepointConnecter
 
                 using (SP.ClientContext ctx = GetContextObject())
                 {
-
-                    SP.Web myWeb = ctx.Web;
 
                     SP.GroupCreationInformation Groupü = new SP.GroupCreationInformation();
                     Groupü.Title = shGroup.Group_Title;
@@ -533,15 +527,15 @@ namespace SharepointConnecter
                             ctx.ExecuteQuery();
                             foreach (Folder f in fc)
                             {
-                                ShowMsgLogText(f.ServerRelativeUrl.ToString());
+                                ShowMsgLogText(f.ServerRelativeUrl);
                                 ctx.Load(f.Files);
 
-                                ShowMsgLogText("Folder :" + f.Name.ToString() );
+                                ShowMsgLogText("Folder :" + f.Name );
                                 ctx.ExecuteQuery();
                                 foreach (SP.File fg in f.Files)
                                 {
 
-                                    ShowMsgLogText("Folder :" + f.Name.ToString() +"|File:"+ fg.Name.ToString());
+                                    ShowMsgLogText("Folder :" + f.Name +"|File:"+ fg.Name);
                                     ShowMsgLogText(fg.Name);
                                 }
 
@@ -641,7 +635,7 @@ namespace SharepointConnecter
                     clientContext.Load(documents.RootFolder);
                     clientContext.Load(web, w => w.ServerRelativeUrl);
                     clientContext.ExecuteQuery();
-                    string rootFolder =  documents.RootFolder.Name.ToString();
+                    string rootFolder =  documents.RootFolder.Name;
 
 
 
@@ -649,7 +643,7 @@ namespace SharepointConnecter
 
                     for (int z = 0; z < folders.Length; z++)
                     {
-                        folderItem = folders[z].ToString();
+                        folderItem = folders[z];
                         if (folderItem == rootFolder)
                         {
                             continue;
@@ -702,9 +696,7 @@ namespace SharepointConnecter
                     Folder currentFolder = web.GetFolderByServerRelativeUrl(CombineUrl(web.ServerRelativeUrl, rootFolder + '/' + fullFolderPath));
                     clientContext.Load(currentFolder);
                     clientContext.ExecuteQuery();
-                    Folder returnFolder = currentFolder;
-
-                    return returnFolder;
+                    return currentFolder;
                 }
         }
 
