@@ -334,8 +334,8 @@ namespace SharepointConnecter
 
                     SP.GroupCollection groups = myWeb.SiteGroups;
 
-                    SP.Group group1 = groups.GetById(7);
-                    SP.UserCollection users = group1.Users;
+                    SP.Group group = groups.GetById(7);
+                    SP.UserCollection users = group.Users;
                     ctx.Load(users);
                  
                     ctx.ExecuteQuery();
@@ -398,12 +398,12 @@ namespace SharepointConnecter
                 {
 
                     SP.GroupCollection groups = ctx.Web.SiteGroups;
-                    SP.Group group1 = groups.GetById(shUser.U_Group_ID);
+                    SP.Group group = groups.GetById(shUser.U_Group_ID);
                     SP.UserCreationInformation newUser = new SP.UserCreationInformation();
                      newUser.Email = shUser.U_Email;
                     newUser.LoginName = shUser.Log_Name;
                     newUser.Title = shUser.Title_Name;
-                    group1.Users.Add(newUser);
+                    group.Users.Add(newUser);
 
                     ctx.ExecuteQuery();
                     return true;
@@ -424,14 +424,14 @@ namespace SharepointConnecter
                 using (SP.ClientContext ctx = GetContextObject())
                 {
 
-                    SP.GroupCreationInformation Groupü = new SP.GroupCreationInformation();
-                    Groupü.Title = shGroup.Group_Title;
-                    Groupü.Description =shGroup.Group_Desc;
+                    SP.GroupCreationInformation groupCreationInfo = new SP.GroupCreationInformation();
+                    groupCreationInfo.Title = shGroup.Group_Title;
+                    groupCreationInfo.Description =shGroup.Group_Desc;
 
                     //                    Group Members                
                     SP.User SPusrOwner = ctx.Web.EnsureUser(shGroup.Group_Owener);
                     SP.User SPusrMember = ctx.Web.EnsureUser(shGroup.Group_Member);
-                    SP.Group oGroup = ctx.Web.SiteGroups.Add(Groupü);
+                    SP.Group oGroup = ctx.Web.SiteGroups.Add(groupCreationInfo);
                     oGroup.Owner = SPusrOwner;
                     oGroup.Users.AddUser(SPusrMember);
                     oGroup.Update();
@@ -635,7 +635,7 @@ namespace SharepointConnecter
                     clientContext.Load(documents.RootFolder);
                     clientContext.Load(web, w => w.ServerRelativeUrl);
                     clientContext.ExecuteQuery();
-                    string rootFolder =  documents.RootFolder.Name;
+                    string rootFolderName =  documents.RootFolder.Name;
 
 
 
@@ -644,13 +644,13 @@ namespace SharepointConnecter
                     for (int z = 0; z < folders.Length; z++)
                     {
                         folderItem = folders[z];
-                        if (folderItem == rootFolder)
+                        if (folderItem == rootFolderName)
                         {
                             continue;
                         }
                         else
                         {
-                            string folderLocalPath = CombineUrl(web.ServerRelativeUrl, rootFolder + '/' + string.Join("/", folders, 0, z + 1));
+                            string folderLocalPath = CombineUrl(web.ServerRelativeUrl, rootFolderName + '/' + string.Join("/", folders, 0, z + 1));
                             Folder f = web.GetFolderByServerRelativeUrl(folderLocalPath);
                             clientContext.Load(f);
 
@@ -693,7 +693,7 @@ namespace SharepointConnecter
                             
                         }
                     }
-                    Folder currentFolder = web.GetFolderByServerRelativeUrl(CombineUrl(web.ServerRelativeUrl, rootFolder + '/' + fullFolderPath));
+                    Folder currentFolder = web.GetFolderByServerRelativeUrl(CombineUrl(web.ServerRelativeUrl, rootFolderName + '/' + fullFolderPath));
                     clientContext.Load(currentFolder);
                     clientContext.ExecuteQuery();
                     return currentFolder;
@@ -781,10 +781,10 @@ namespace SharepointConnecter
             try
             {
                 
-                using (ClientContext ctx2 = new ClientContext(siteUrl))
+                using (ClientContext ctx = new ClientContext(siteUrl))
                 {
-                    ctx2.Credentials = GetContextObject().Credentials;
-                    SP.Web web = ctx2.Web;
+                    ctx.Credentials = GetContextObject().Credentials;
+                    SP.Web web = ctx.Web;
 
                     List documentsList = web.Lists.GetByTitle(listName);
 
@@ -802,15 +802,15 @@ namespace SharepointConnecter
 
                     ListItemCollection items = documentsList.GetItems(query);
 
-                    ctx2.Load(documentsList);
-                    ctx2.Load(items);
+                    ctx.Load(documentsList);
+                    ctx.Load(items);
 
-                    ctx2.ExecuteQuery();
+                    ctx.ExecuteQuery();
 
                     if (items.Count == 1)
                     {
                         items[0].DeleteObject();
-                        ctx2.ExecuteQuery();
+                        ctx.ExecuteQuery();
                     }
 
                 }
@@ -871,7 +871,7 @@ namespace SharepointConnecter
         [System.Runtime.InteropServices.ComVisibleAttribute(true)]
         public Folder EnsureAndGetTargetFolder(ClientContext ctx, List list, List<string> folderPath)
         {
-            Folder targertFolder = list.RootFolder;
+            Folder targetFolder = list.RootFolder;
 
             if (folderPath != null && folderPath.Count > 0)
             {
@@ -917,10 +917,10 @@ namespace SharepointConnecter
                     }
                 }
 
-                targertFolder = folder;
+                targetFolder = folder;
             }
 
-            return targertFolder;
+            return targetFolder;
 
         }
 
