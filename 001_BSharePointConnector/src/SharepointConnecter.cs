@@ -708,7 +708,7 @@ namespace SharepointConnecter
 
         private string GetListFolderPath(string listName, string relativePath)
         {
-            string folderPath = "/" + "lists" + "/" + listName;
+            string folderPath = "/lists/" + listName;
             if (!relativePath.Equals(string.Empty))
             {
                 folderPath = folderPath + "/" + relativePath;
@@ -793,11 +793,11 @@ namespace SharepointConnecter
                         + System.Security.SecurityElement.Escape(folderName) + "</Value></Eq></And></Where></Query></View>";
                     if (relativePath.Equals(string.Empty))
                     {
-                        query.FolderServerRelativeUrl = "/" + "lists" + "/" + listName;
+                        query.FolderServerRelativeUrl = "/lists/" + listName;
                     }
                     else
                     {
-                        query.FolderServerRelativeUrl = "/" + "lists" + "/" + listName + "/" + relativePath;
+                        query.FolderServerRelativeUrl = "/lists/" + listName + "/" + relativePath;
                     }
 
                     ListItemCollection items = documentsList.GetItems(query);
@@ -842,7 +842,7 @@ namespace SharepointConnecter
 
                     ListItemCreationInformation listItemCreationInformation = new ListItemCreationInformation();
                     listItemCreationInformation.UnderlyingObjectType = FileSystemObjectType.Folder;
-                    listItemCreationInformation.FolderUrl = siteUrl + "/" + "lists" + "/" + listName;
+                    listItemCreationInformation.FolderUrl = siteUrl + "/lists/" + listName;
 
                     if (!relativePath.Equals(string.Empty))
                     {
